@@ -49,12 +49,6 @@ namespace Microsoft.PointOfService
 
         public void PrintNormal(PrinterStation vStation, string vText)
         {
-            // Refuser la station chèque absente
-            if (vStation == PrinterStation.Slip && !CapSlpPresent)
-            {
-                throw new Exception("Pas de station chèque");
-            }
-
             // Noter la station et sa rotation devant le texte
             string lwLine = vStation + (wwRotations.TryGetValue(vStation, out PrintRotation lwRotation) ? " " + lwRotation : "") + ": " + vText;
 
