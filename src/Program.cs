@@ -158,11 +158,13 @@ namespace PrintToOpos
                         finally
                         {
                             // Release and Close stay in finally so that a failed print does not
-                            // leave the printer claimed by this process. These calls run even when
-                            // Claim itself failed, and an exception raised here replaces the one
-                            // from the catch.
-                            posPrinter.DeviceEnabled = false;
-                            posPrinter.Release();
+                            // leave the printer claimed by this process. When Claim itself failed
+                            // only Close runs, so the error from the catch is the one reported.
+                            if (posPrinter.Claimed)
+                            {
+                                posPrinter.DeviceEnabled = false;
+                                posPrinter.Release();
+                            }
                             posPrinter.Close();
                         }
                     }
@@ -254,8 +256,12 @@ namespace PrintToOpos
                         }
                         finally
                         {
-                            posPrinter.DeviceEnabled = false;
-                            posPrinter.Release();
+                            // Désactiver et libérer le périphérique seulement s'il a été acquis
+                            if (posPrinter.Claimed)
+                            {
+                                posPrinter.DeviceEnabled = false;
+                                posPrinter.Release();
+                            }
                             posPrinter.Close();
                         }
                     }
@@ -316,8 +322,12 @@ namespace PrintToOpos
                         }
                         finally
                         {
-                            cashdrw.DeviceEnabled = false;
-                            cashdrw.Release();
+                            // Désactiver et libérer le périphérique seulement s'il a été acquis
+                            if (cashdrw.Claimed)
+                            {
+                                cashdrw.DeviceEnabled = false;
+                                cashdrw.Release();
+                            }
                             cashdrw.Close();
                         }
                     }
@@ -408,8 +418,12 @@ namespace PrintToOpos
                         {
                             // The display keeps showing the text after Close. Only ClearText (the
                             // EFFACE action) removes it.
-                            lineDisplay.DeviceEnabled = false;
-                            lineDisplay.Release();
+                            // Désactiver et libérer le périphérique seulement s'il a été acquis
+                            if (lineDisplay.Claimed)
+                            {
+                                lineDisplay.DeviceEnabled = false;
+                                lineDisplay.Release();
+                            }
                             lineDisplay.Close();
                         }
                     }
@@ -467,8 +481,12 @@ namespace PrintToOpos
                     }
                     finally
                     {
-                        lineDisplay.DeviceEnabled = false;
-                        lineDisplay.Release();
+                        // Désactiver et libérer le périphérique seulement s'il a été acquis
+                        if (lineDisplay.Claimed)
+                        {
+                            lineDisplay.DeviceEnabled = false;
+                            lineDisplay.Release();
+                        }
                         lineDisplay.Close();
                     }
                 }
@@ -525,8 +543,12 @@ namespace PrintToOpos
                     }
                     finally
                     {
-                        posPrinter.DeviceEnabled = false;
-                        posPrinter.Release();
+                        // Désactiver et libérer le périphérique seulement s'il a été acquis
+                        if (posPrinter.Claimed)
+                        {
+                            posPrinter.DeviceEnabled = false;
+                            posPrinter.Release();
+                        }
                         posPrinter.Close();
                     }
                 }
@@ -591,8 +613,12 @@ namespace PrintToOpos
                     }
                     finally
                     {
-                        posPrinter.DeviceEnabled = false;
-                        posPrinter.Release();
+                        // Désactiver et libérer le périphérique seulement s'il a été acquis
+                        if (posPrinter.Claimed)
+                        {
+                            posPrinter.DeviceEnabled = false;
+                            posPrinter.Release();
+                        }
                         posPrinter.Close();
                     }
 
@@ -667,8 +693,12 @@ namespace PrintToOpos
                     }
                     finally
                     {
-                        lineDisplay.DeviceEnabled = false;
-                        lineDisplay.Release();
+                        // Désactiver et libérer le périphérique seulement s'il a été acquis
+                        if (lineDisplay.Claimed)
+                        {
+                            lineDisplay.DeviceEnabled = false;
+                            lineDisplay.Release();
+                        }
                         lineDisplay.Close();
                     }
                 }

@@ -22,7 +22,25 @@ namespace Microsoft.PointOfService
             wwInfo = vInfo;
         }
 
-        public bool DeviceEnabled { get; set; }
+        private bool wwEnabled;
+
+        public bool Claimed => wwClaim != null;
+
+        /// <summary>
+        /// Only this device's holder can enable or disable it.
+        /// </summary>
+        public bool DeviceEnabled
+        {
+            get
+            {
+                return wwEnabled;
+            }
+            set
+            {
+                NotClaimed();
+                wwEnabled = value;
+            }
+        }
 
         /// <summary>
         /// Nothing to connect to: the device is the file it writes.
@@ -56,17 +74,29 @@ namespace Microsoft.PointOfService
         }
 
         /// <summary>
-        /// Gives the claim back; nothing happens when this holder has none.
+        /// Gives the claim back; only its holder can.
         /// </summary>
         public void Release()
+        {
+            NotClaimed();
+            Close();
+        }
+
+        public void Close()
         {
             wwClaim?.Dispose();
             wwClaim = null;
         }
 
-        public void Close()
+        /// <summary>
+        /// Throws when this holder has not claimed the device.
+        /// </summary>
+        private void NotClaimed()
         {
-            Release();
+            if (wwClaim == null)
+            {
+                throw new Exception("Le périphérique " + wwInfo.wwValues[1] + " n'est pas réservé");
+            }
         }
 
         /// <summary>

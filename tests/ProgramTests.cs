@@ -130,7 +130,7 @@ namespace PrintToOpos.Tests
             lwPrinter.Claim(0);
             lwDrawer.Claim(0);
 
-            Assert.StartsWith("ERREUR - Erreur : ", Run("TEST", "Imprimante"));
+            Assert.Equal("ERREUR - Erreur : Le périphérique Imprimante est réservé par un autre détenteur", Run("TEST", "Imprimante"));
             Assert.Equal("ERREUR - Erreur à l'ouverture du tiroir", Run("OUVRETIROIR", "Tiroir"));
             Assert.Equal("", Device("Tiroir"));
             lwPrinter.Close();
