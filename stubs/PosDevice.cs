@@ -93,7 +93,7 @@ namespace Microsoft.PointOfService
         /// </summary>
         private void NotClaimed()
         {
-            if (wwClaim == null)
+            if (!Claimed)
             {
                 throw new Exception("Le périphérique " + wwInfo.wwValues[1] + " n'est pas réservé");
             }
